@@ -7,7 +7,7 @@ using Xunit;
 
 public class SetupTests {
     static readonly Type Window = typeof(Setup);
-    static object Call(object target, string name, params object[] args) {
+    internal static object Call(object target, string name, params object[] args) {
         try { return Window.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target, args); }
         catch (TargetInvocationException e) { throw e.InnerException; }
     }
