@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 
 internal static class Updates {
-    internal const string Build = "0.2.1";
+    internal const string Build = "0.2.2";
     internal const string Repo = "sample-dev/Time-Crisis-4-Recomp";
     internal const string SetupName = "Time-Crisis-4-Windows-Setup.exe";
     internal const string ZipName = "Time-Crisis-4-Update.zip";
