@@ -15,7 +15,7 @@ def authority():
     if not os.path.exists(os.path.join(ca, "host.pem")):
         os.makedirs(ca, exist_ok=True)
         run = lambda *a: subprocess.run(["openssl"] + list(a), cwd=ca, check=True, capture_output=True)
-        run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650", "-subj", "/CN=Release stand-in CA", "-keyout", "ca.key", "-out", "ca.pem")
+        run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650", "-subj", "/CN=Release stand-in CA " + os.urandom(4).hex(), "-keyout", "ca.key", "-out", "ca.pem")
         run("req", "-newkey", "rsa:2048", "-nodes", "-subj", "/CN=github.com", "-keyout", "host.key", "-out", "host.csr")
         with open(os.path.join(ca, "san.ext"), "w") as f:
             f.write("subjectAltName=" + ",".join("DNS:" + h for h in HOSTS) + "\n")
