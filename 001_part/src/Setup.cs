@@ -94,7 +94,7 @@ sealed class Setup : Form {
 		// Automatic scaling is off because every bound and font is already multiplied by zoom;
 		// both together would scale twice.
 		AutoScaleMode = AutoScaleMode.None; DoubleBuffered = true;
-		StartPosition = FormStartPosition.CenterScreen; FormBorderStyle = FormBorderStyle.FixedSingle; MaximizeBox = false; BackColor = navy; ForeColor = Color.White; ClientSize = new Size(S(608), S(530)); Text = "Time Crisis 4  ·  Setup (64-bit)   /   v0.2.2";
+		StartPosition = FormStartPosition.CenterScreen; FormBorderStyle = FormBorderStyle.FixedSingle; MaximizeBox = false; BackColor = navy; ForeColor = Color.White; ClientSize = new Size(S(608), S(530)); Text = "Time Crisis 4  ·  Setup (64-bit)   /   v" + Updates.Build;
 		using (Stream icon = Assembly.GetExecutingAssembly().GetManifestResourceStream("emblem")) {
 			Icon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("emblem"), 32, 32); icon.Position = 0;
 			// Reads the icon resource's header: the image count is at offset 4, and 16-byte
@@ -136,7 +136,7 @@ sealed class Setup : Form {
 	}
 	void RefreshUpdate() {
 		updates.Enabled = !busy && !checking;
-		updates.Text = checking ? "Checking…" : latest == null ? "v0.2.2   /   Check for updates" : "Download v" + latest.Version;
+		updates.Text = checking ? "Checking…" : latest == null ? "v" + Updates.Build + "   /   Check for updates" : "Download v" + latest.Version;
 		updates.ForeColor = latest == null ? cyan : Color.White; updates.BackColor = latest == null ? field : blue;
 	}
 	/// <summary>
@@ -146,7 +146,7 @@ sealed class Setup : Form {
 	/// </summary>
 	async void CheckUpdate(bool manual) {
 		if (busy || checking) return; checking = true; RefreshUpdate(); string message = "This setup is up to date.";
-		try { latest = await Task.Run(delegate { return Updates.Check("Time-Crisis-4-Windows-Setup.exe"); }); } catch (FileNotFoundException ex) { message = ex.Message; } catch (Exception) { message = "Could not check for updates. You can still install this version."; }
+		try { latest = await Task.Run(delegate { return Updates.Check(Updates.SetupName); }); } catch (FileNotFoundException ex) { message = ex.Message; } catch (Exception) { message = "Could not check for updates. You can still install this version."; }
 		checking = false; if (IsDisposed || Disposing) return; RefreshUpdate(); if (manual && !busy && latest == null) MessageBox.Show(this, message, "Time Crisis 4");
 	}
 	async void UpdateClick(object sender, EventArgs e) {
