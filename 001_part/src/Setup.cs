@@ -18,7 +18,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 sealed class Setup : Form {
@@ -96,7 +95,7 @@ sealed class Setup : Form {
 		AutoScaleMode = AutoScaleMode.None; DoubleBuffered = true;
 		StartPosition = FormStartPosition.CenterScreen; FormBorderStyle = FormBorderStyle.FixedSingle; MaximizeBox = false; BackColor = navy; ForeColor = Color.White; ClientSize = new Size(S(608), S(530)); Text = "Time Crisis 4  ·  Setup (64-bit)   /   v" + Updates.Build;
 		using (Stream icon = Assembly.GetExecutingAssembly().GetManifestResourceStream("emblem")) {
-			Icon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("emblem"), 32, 32); icon.Position = 0;
+			Icon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("emblem"), 32, 32);
 			// Reads the icon resource's header: the image count is at offset 4, and 16-byte
 			// directory entries start at offset 6. Offset 6 + 16*(count-1) + 8 is the last entry's
 			// byte size, followed by its data offset, so the last image's bytes are read.
