@@ -157,11 +157,11 @@ sealed class Setup : Form {
 		// in .exe.
 		if (File.Exists(dest) || !dest.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) { MessageBox.Show(this, "Choose a new .exe file name.", "Time Crisis 4"); return; }
 		busy = true; foreach (Control c in Controls) if (c is Button || c is CheckBox) c.Enabled = false; status.ForeColor = muted; updates.Text = "Downloading…";
-		// Downloads to a uniquely named .part file opened with CreateNew. complete is set once the
+		// Downloads to a uniquely named .part file opened with CreateNew. partial is set once the
 		// file exists, so the finally deletes the partial file if Download or Move throws. It is
 		// cleared after the move so the finished file is kept. Progress is called from the worker
 		// thread.
-		try { await Task.Run(delegate { string temp = dest + "." + Guid.NewGuid().ToString("N") + ".part"; bool complete = false; try { using (FileStream stream = new FileStream(temp, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None)) { complete = true; Updates.Download(offer, stream, delegate(int n) { Progress(n, "Downloading setup for v" + offer.Version + "   /   " + n + "%"); }); } File.Move(temp, dest); complete = false; } finally { if (complete) File.Delete(temp); } }); status.Text = "Download verified. Run the new setup to install v" + offer.Version + "."; status.ForeColor = cyan; MessageBox.Show(this, "Download verified. Close this window and run the new setup.\n\n" + dest, "Time Crisis 4"); }
+		try { await Task.Run(delegate { string temp = dest + "." + Guid.NewGuid().ToString("N") + ".part"; bool partial = false; try { using (FileStream stream = new FileStream(temp, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None)) { partial = true; Updates.Download(offer, stream, delegate(int n) { Progress(n, "Downloading setup for v" + offer.Version + "   /   " + n + "%"); }); } File.Move(temp, dest); partial = false; } finally { if (partial) File.Delete(temp); } }); status.Text = "Download verified. Run the new setup to install v" + offer.Version + "."; status.ForeColor = cyan; MessageBox.Show(this, "Download verified. Close this window and run the new setup.\n\n" + dest, "Time Crisis 4"); }
 		catch (Exception) { bar.Width = 0; status.Text = "Download or verification failed. Check your connection and save location."; }
 		finally { busy = false; foreach (Control c in Controls) if (c is Button || c is CheckBox) c.Enabled = true; RefreshUpdate(); }
 	}
