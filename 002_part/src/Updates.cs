@@ -58,13 +58,13 @@ internal static class Updates {
         if (!Regex.IsMatch(tag, @"\Av?[0-9]{1,6}\.[0-9]{1,6}\.[0-9]{1,6}\z"))
             throw new InvalidDataException();
         var version = tag.TrimStart('v');
-        Version release_version = new Version(version), running = new Version(Build);
+        Version releaseVersion = new Version(version), running = new Version(Build);
         // A round-trip check keeps the version canonical: "v01.2.3" passes the pattern, but
         // Version gives "1.2.3", so it is rejected and Main's exact string comparison stays valid.
-        if (release_version.ToString() != version) throw new InvalidDataException();
+        if (releaseVersion.ToString() != version) throw new InvalidDataException();
         // The version is compared before the asset name is checked, so an unknown name with no
         // newer release returns null rather than throwing.
-        if (release_version <= running) return null;
+        if (releaseVersion <= running) return null;
         if (name != SetupName && name != ZipName) throw new ArgumentException();
         Asset asset = null;
         foreach (var item in release.assets ?? new Asset[0])
