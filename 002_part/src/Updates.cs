@@ -18,7 +18,7 @@ internal static class Updates {
     internal const string Repo = "sample-dev/Time-Crisis-4-Recomp";
     internal const string SetupName = "Time-Crisis-4-Windows-Setup.exe";
     internal const string ZipName = "Time-Crisis-4-Update.zip";
-    const string Api = "https://api.github.com/repos/sample-dev/Time-Crisis-4-Recomp/releases/latest";
+    const string Api = "https://api.github.com/repos/" + Repo + "/releases/latest";
 
     /// <summary>
     /// Built only by Parse, so Hash is the bare 64 hex digits and Size always fits an int.
@@ -74,7 +74,7 @@ internal static class Updates {
                 asset = item;
             }
         // The release metadata pins the exact size and SHA-256 digest that will be installed.
-        if (asset == null || asset.size < 1 || asset.size > (long)(name == SetupName ? 512 : 64) * 1024 * 1024 ||
+        if (asset == null || asset.size < 1 || asset.size > (name == SetupName ? 512 : 64) * 1024 * 1024 ||
             !Regex.IsMatch(asset.digest ?? "", @"\Asha256:[0-9a-fA-F]{64}\z")) throw new InvalidDataException();
         // Substring(7) strips "sha256:". The int cast cannot overflow, because 512 MiB is
         // 536,870,912 bytes. The URL is built from the validated tag and a fixed name, not from
@@ -118,12 +118,12 @@ internal static class Updates {
                 // limit.
                 if (code != (int)HttpStatusCode.OK || response.ContentLength > limit) throw new InvalidDataException();
                 using (var stream = response.GetResponseStream()) {
-                    var chunk = new byte[64 * 1024]; int transferred = 0, displayed = -1; long read;
+                    var chunk = new byte[64 * 1024]; int transferred = 0, displayed = -1, read;
                     while ((read = stream.Read(chunk, 0, chunk.Length)) > 0) {
                         // The check runs before writing, so target never receives more than limit
                         // bytes, and subtracting avoids overflowing transferred.
                         if (read > limit - transferred) throw new InvalidDataException();
-                        target.Write(chunk, 0, (int)read); transferred += (int)read;
+                        target.Write(chunk, 0, read); transferred += read;
                         // With limit 1,000,000 and 250,000 bytes read, this gives 25; progress
                         // fires only when the value changes.
                         int percent = (int)(100L * transferred / limit);
